@@ -43,10 +43,11 @@ namespace SettingsConfiguration.MethodConfigure
         /// <returns></returns>
         public Methods GetMethodByID(int id)
         {
-            // Union adds unsaved methods and Except hides pending deletions. Both compare by
-            // reference, and the context returns one instance per row. A method created here keeps
+            // AsEnumerable makes the merge run in memory, as in GetAllMethods. Union adds unsaved
+            // methods and Except hides pending deletions. Both compare by reference, and the context
+            // returns one instance per row. A method created here keeps
             // ID 0 until committed.
-            return _dataContext.Methods.Union(_newMethods)
+            return _dataContext.Methods.AsEnumerable().Union(_newMethods)
                 .Except(_deletedMethods).FirstOrDefault(u => u.ID == id);
         }
         /// <summary>
@@ -57,7 +58,7 @@ namespace SettingsConfiguration.MethodConfigure
         public Methods GetMethodByName(string name)
         {
             // Matching ignores case by lowering both sides.
-            return _dataContext.Methods.Union(_newMethods)
+            return _dataContext.Methods.AsEnumerable().Union(_newMethods)
                 .Except(_deletedMethods).FirstOrDefault(u => u.Name.ToLower() == name.ToLower());
         }
 

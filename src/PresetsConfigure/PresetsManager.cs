@@ -69,7 +69,9 @@ namespace SettingsConfiguration.PresetsConfigure
         {
             var preset = new Presets();
             preset.Name = name;
-            preset.Methods = method;
+            // The method comes from another context (a MethodsRepository): link this context's own
+            // instance of it.
+            preset.Methods = method == null ? null : _dataContext.Methods.Single(u => u.ID == method.ID);
             preset.Folders = folders;
             _dataContext.Presets.InsertOnSubmit(preset);
             // Saved right away rather than batched, so the preset is stored when this returns.
@@ -88,7 +90,7 @@ namespace SettingsConfiguration.PresetsConfigure
             // The preset must have come from this manager's context. Changes to an object this
             // context does not track are not written by SubmitChanges.
             preset.Name = name;
-            preset.Methods = method;
+            preset.Methods = method == null ? null : _dataContext.Methods.Single(u => u.ID == method.ID);
             preset.Folders = folders;
             _dataContext.SubmitChanges();
         }

@@ -107,9 +107,9 @@ namespace SettingsConfiguration.ScheduleConfigure
             Schedule schedule = _schedules.FirstOrDefault(u => u.ID == ID);
             if (schedule != null)
             {
-                // This only queues the delete. The row goes at the next SubmitChanges on the
-                // shared context, and the schedule keeps its timer and stays in _schedules.
-                _dataContext.Schedule.DeleteOnSubmit(schedule);
+                // The row is deleted at once. The schedule keeps its timer and stays in _schedules
+                // until the next Reset.
+                DeleteSchedule(schedule);
             }
         }
 
@@ -120,6 +120,7 @@ namespace SettingsConfiguration.ScheduleConfigure
         public void DeleteSchedule(Schedule schedule)
         {
             _dataContext.Schedule.DeleteOnSubmit(schedule);
+            _dataContext.SubmitChanges();
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace SettingsCore
             if (pair == null)
             {
                 pair = new NameValuePairs();
-                pair.SettingsGroupID = group.ID;
+                pair.SettingsGroups = group;
                 pair.Name = name;
                 pair.Value = value;
                 _newSettings.Add(pair);
