@@ -90,14 +90,14 @@ namespace SettingsConfiguration.Tests
             using (var settings = new SettingsManager(_file))
             {
                 settings.SetValueByName("Passes", "Wipe", "3");
-                settings.SetValueByName("Theme", "Window", "Dark");
+                settings.SetValueByName("Passes", "Window", "5");
                 settings.CommitChanges();
                 string value;
                 Assert.True(settings.TryGetValueByName("PASSES", "Wipe", out value));
                 Assert.Equal("3", value);
             }
             Assert.Equal("3", Stored("passes", "WIPE"));
-            Assert.Equal("Dark", Stored("THEME", "window"));
+            Assert.Equal("5", Stored("PASSES", "window"));
         }
 
         [Fact]

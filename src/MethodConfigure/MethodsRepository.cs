@@ -45,8 +45,7 @@ namespace SettingsConfiguration.MethodConfigure
         {
             // AsEnumerable makes the merge run in memory, as in GetAllMethods. Union adds unsaved
             // methods and Except hides pending deletions. Both compare by reference, and the context
-            // returns one instance per row. A method created here keeps
-            // ID 0 until committed.
+            // returns one instance per row. A method created here keeps ID 0 until committed.
             return _dataContext.Methods.AsEnumerable().Union(_newMethods)
                 .Except(_deletedMethods).FirstOrDefault(u => u.ID == id);
         }

@@ -66,13 +66,14 @@ namespace SettingsCore
             // by the next CommitChanges.
             SettingsGroups group = GetGroupByNameOrCreate(groupName);
             // Loads every stored pair into memory, adds the pending ones, then matches the name
-            // ignoring case within the group.
+            // ignoring case within the group. The group is matched as an object: every new group
+            // has ID 0 until committed.
             NameValuePairs pair = _dataContext.NameValuePairs.AsEnumerable().Union(_newSettings).FirstOrDefault(u =>
                                                                                                                  (u.Name.ToLower() ==
                                                                                                                   name.ToLower())
                                                                                                                  &&
-                                                                                                                 u.SettingsGroupID ==
-                                                                                                                 group.ID);
+                                                                                                                 u.SettingsGroups ==
+                                                                                                                 group);
             if (pair != null)
             {
                 result = pair.Value;
@@ -93,8 +94,8 @@ namespace SettingsCore
                                                                                                                  (u.Name.ToLower() ==
                                                                                                                   name.ToLower())
                                                                                                                  &&
-                                                                                                                 u.SettingsGroupID ==
-                                                                                                                 group.ID);
+                                                                                                                 u.SettingsGroups ==
+                                                                                                                 group);
             if (pair == null)
             {
                 pair = new NameValuePairs();
