@@ -57,8 +57,9 @@ namespace SettingsConfiguration.Tests
             var stored = Scheduler.GetAllSchedules().Single(u => u.ID == schedule.ID);
             Assert.Equal("Nightly", stored.Name);
             Assert.Equal(TimeSpan.FromHours(2), stored.Interval);
-            Assert.Equal(schedule.NextStart, Stored(schedule.ID).NextStart);
-            Assert.Equal(presets.Select(u => u.ID), Stored(schedule.ID).SchedulePresets.Select(u => u.PresetID).OrderBy(u => u));
+            var saved = Stored(schedule.ID);
+            Assert.Equal(schedule.NextStart, saved.NextStart);
+            Assert.Equal(presets.Select(u => u.ID), saved.SchedulePresets.Select(u => u.PresetID).OrderBy(u => u));
         }
 
         [Fact]
