@@ -37,6 +37,11 @@ namespace SettingsConfiguration.Tests
                 var method = repository.GetAllMethods().Single();
                 Assert.True(method.IsCustom);
                 Assert.Equal(new[] { "Random", " 0F A0 ", " 55 " }, method.WipeSteps.Select(u => u.ToString()));
+                // Loading is no change, and a commit leaves none pending.
+                Assert.False(method.HaveChanges);
+                method.AddWipeStep(new RandomSequenceWipeStep());
+                repository.CommitChanges();
+                Assert.False(method.HaveChanges);
             }
         }
 

@@ -1,3 +1,5 @@
+using System.Collections.ObjectModel;
+using SettingsConfiguration.CustomMethodConfigure;
 using SettingsConfiguration.MethodConfigure;
 using Xunit;
 
@@ -25,6 +27,10 @@ namespace SettingsConfiguration.Tests
             step.AddBitToCollection(true);
             Assert.Equal(new byte[] { 0x03, 0xA0, 0x01 }, step.Pattern);
             Assert.Equal(" 03 A0 01 ", step.ToString());
+
+            step.PatternAsCollection = new ObservableCollection<SmartBool>();
+            step.AddBitToCollection(true);
+            Assert.Equal(new byte[] { 0x01 }, step.Pattern);
         }
 
         [Fact]

@@ -11,7 +11,6 @@ namespace SettingsConfiguration.Tests
 {
     public class SchedulerTests
     {
-        // One Scheduler a process: its data context is static and Dispose would close it.
         private static readonly Scheduler Scheduler;
 
         static SchedulerTests()
@@ -42,6 +41,8 @@ namespace SettingsConfiguration.Tests
         [Fact]
         public void DueScheduleRunsAndIsSavedWithItsNextStart()
         {
+            // Disposing another Scheduler leaves this one working.
+            new Scheduler().Dispose();
             var presets = TwoPresets("Nightly");
             var schedule = Scheduler.AddNewSchedule(DateTime.Now.AddMinutes(-5), TimeSpan.FromHours(2), "Nightly", presets);
             Assert.Contains(schedule, Scheduler.GetScheduleWaitingList());
@@ -99,27 +100,41 @@ namespace SettingsConfiguration.Tests
         }
 
         [Fact]
-        public void EditSavesNameIntervalAndAddedPresets()
+        public void EditSavesNameIntervalAndPresets()
         {
             var presets = TwoPresets("Edited");
             var schedule = Scheduler.AddNewSchedule(DateTime.Now.AddDays(1), TimeSpan.FromHours(1), "Before", presets.Take(1).ToList());
             var nextStart = DateTime.Now.AddDays(2);
+            Scheduler.EditSchedule(schedule, nextStart, TimeSpan.FromHours(6), "After", presets);
+            Assert.Equal(presets.Select(u => u.ID), Stored(schedule.ID).SchedulePresets.Select(u => u.PresetID).OrderBy(u => u));
             Scheduler.EditSchedule(schedule, nextStart, TimeSpan.FromHours(6), "After", presets.Skip(1).ToList());
 
             var stored = Stored(schedule.ID);
             Assert.Equal("After", stored.Name);
             Assert.Equal(TimeSpan.FromHours(6), stored.Interval);
             Assert.Equal(nextStart, stored.NextStart);
-            Assert.Equal(presets.Select(u => u.ID), stored.SchedulePresets.Select(u => u.PresetID).OrderBy(u => u));
+            Assert.Equal(new[] { presets[1].ID }, stored.SchedulePresets.Select(u => u.PresetID));
         }
 
         [Fact]
-        public void DeletedSchedulesAreGoneAfterReset()
+        public void DeletedSchedulesAreGoneAndDoNotRun()
         {
             var deleted = Scheduler.AddNewSchedule(DateTime.Now.AddDays(1), TimeSpan.FromDays(1), "Deleted", TwoPresets("Deleted"));
-            var deletedByID = Scheduler.AddNewSchedule(DateTime.Now.AddDays(1), TimeSpan.FromDays(1), "Deleted by ID", null);
+            var deletedByID = Scheduler.AddNewSchedule(DateTime.Now.AddMilliseconds(500), TimeSpan.FromDays(1), "Deleted by ID", null);
+            var ran = new ManualResetEventSlim();
+            Scheduler.SubscribeForSchedule(deletedByID, u => ran.Set());
             Scheduler.DeleteSchedule(deleted);
             Scheduler.DeleteScheduleByID(deletedByID.ID);
+            Assert.DoesNotContain(Scheduler.GetAllSchedules(), u => u.ID == deleted.ID || u.ID == deletedByID.ID);
+            Scheduler.StartAllTimers();
+            try
+            {
+                Assert.False(ran.Wait(2000));
+            }
+            finally
+            {
+                Scheduler.StopAllTimers();
+            }
             Scheduler.Reset();
             Assert.DoesNotContain(Scheduler.GetAllSchedules(), u => u.ID == deleted.ID || u.ID == deletedByID.ID);
         }

@@ -111,6 +111,7 @@ namespace SettingsConfiguration.DataModel
             dataContext.SubmitChanges();
             // Clears the cache so the next read rebuilds fresh step objects from the saved chain.
             _wipeSteps = null;
+            _haveChanges = false;
         }
 
         private ObservableCollection<WipeStep> GetWipeStepsByNodes(Nodes node)
@@ -134,8 +135,9 @@ namespace SettingsConfiguration.DataModel
                 return result;
             }
 
-            // Assigning Pattern goes through its setter, which marks the step as changed.
-            return new PatternWipeStep {Pattern = node.Pattern == null ? null : node.Pattern.ToArray()};
+            // Assigning Pattern marks the step as changed, so the mark is cleared after it: loading
+            // is no change.
+            return new PatternWipeStep {Pattern = node.Pattern == null ? null : node.Pattern.ToArray(), HaveChanges = false};
         }
         #endregion
 

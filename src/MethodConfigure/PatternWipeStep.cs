@@ -58,6 +58,7 @@ namespace SettingsConfiguration.MethodConfigure
             set
             {
                 _patternAsCollection = value;
+                PatternAsCollection.CollectionChanged += PatternAsCollection_CollectionChanged;
                 SendPropertyChanged("PatternAsCollection");
             }
         }

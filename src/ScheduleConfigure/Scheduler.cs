@@ -19,10 +19,10 @@ namespace SettingsConfiguration.ScheduleConfigure
 
         #region Private Fields
         /// <summary>
-        /// Static, so every Scheduler instance shares this one data context, created once in the
-        /// static constructor.
+        /// Each Scheduler has its own data context, created with it and disposed with it. Timer
+        /// ticks use it from pool threads, so every use holds a lock on it.
         /// </summary>
-        private static readonly SettingsDB _dataContext;
+        private readonly SettingsDB _dataContext;
         private Dictionary<Schedule, Timer> _scheduleToTimerMapping = new Dictionary<Schedule, Timer>();
         private List<Schedule> _schedules = new List<Schedule>();
         private Dictionary<Schedule, Action<Schedule>> _schedulesActions = new Dictionary<Schedule, Action<Schedule>>();
@@ -40,7 +40,6 @@ namespace SettingsConfiguration.ScheduleConfigure
         static Scheduler()
         {
             ProgramStart = DateTime.Now;
-            _dataContext = new SettingsDB(StringsStorage.SettingsDBConnectionString);
         }
 
         /// <summary>
@@ -48,6 +47,7 @@ namespace SettingsConfiguration.ScheduleConfigure
         /// </summary>
         public Scheduler()
         {
+            _dataContext = new SettingsDB(StringsStorage.SettingsDBConnectionString);
             Reset();
         }
         #endregion // Constructor
@@ -70,7 +70,10 @@ namespace SettingsConfiguration.ScheduleConfigure
             // Old timers are stopped and disposed before the maps are replaced. Otherwise they
             // would keep firing for schedules no longer tracked.
             DisposeTimers();
-            _schedules = _dataContext.Schedule.ToList();
+            lock (_dataContext)
+            {
+                _schedules = _dataContext.Schedule.ToList();
+            }
             _timerToScheduleMapping = new Dictionary<Timer, Schedule>();
             _scheduleToTimerMapping = new Dictionary<Schedule, Timer>();
             _schedulesActions = new Dictionary<Schedule, Action<Schedule>>();
@@ -107,8 +110,7 @@ namespace SettingsConfiguration.ScheduleConfigure
             Schedule schedule = _schedules.FirstOrDefault(u => u.ID == ID);
             if (schedule != null)
             {
-                // The row is deleted at once. The schedule keeps its timer and stays in _schedules
-                // until the next Reset.
+                // The row is deleted at once, and the schedule's timer with it.
                 DeleteSchedule(schedule);
             }
         }
@@ -119,8 +121,18 @@ namespace SettingsConfiguration.ScheduleConfigure
         /// <param name="schedule">The schedule.</param>
         public void DeleteSchedule(Schedule schedule)
         {
-            _dataContext.Schedule.DeleteOnSubmit(schedule);
-            _dataContext.SubmitChanges();
+            lock (_dataContext)
+            {
+                _dataContext.Schedule.DeleteOnSubmit(schedule);
+                _dataContext.SubmitChanges();
+            }
+            // Its timer is stopped and it is no longer listed, so it does not run again.
+            Timer timer = _scheduleToTimerMapping[schedule];
+            timer.Dispose();
+            _timerToScheduleMapping.Remove(timer);
+            _scheduleToTimerMapping.Remove(schedule);
+            _schedulesActions.Remove(schedule);
+            _schedules.Remove(schedule);
         }
 
         /// <summary>
@@ -134,23 +146,29 @@ namespace SettingsConfiguration.ScheduleConfigure
         /// <returns></returns>
         public Schedule EditSchedule(Schedule schedule, DateTime nextStart, TimeSpan interval, string name, List<Presets> presets)
         {
-            schedule.NextStart = nextStart;
-            // The interval is stored as two dates: TimeSpan1 holds _minDateTime and TimeSpan2
-            // holds _minDateTime plus the interval. A 2-hour interval is the 2-hour gap between
-            // them.
-            schedule.TimeSpan1 = _minDateTime;
-            schedule.TimeSpan2 = _minDateTime + interval;
-            schedule.Name = name;
+            lock (_dataContext)
+            {
+                schedule.NextStart = nextStart;
+                // The interval is stored as two dates: TimeSpan1 holds _minDateTime and TimeSpan2
+                // holds _minDateTime plus the interval. A 2-hour interval is the 2-hour gap between
+                // them.
+                schedule.TimeSpan1 = _minDateTime;
+                schedule.TimeSpan2 = _minDateTime + interval;
+                schedule.Name = name;
 
-            IEnumerable<SchedulePresets> presetsSheduleList = presets.Select(u => new SchedulePresets
-                                                                                      {
-                                                                                          PresetID =
-                                                                                              u.ID,
-                                                                                          Schedule = schedule
-                                                                                      });
-            // New links are appended, and links already on the schedule are kept.
-            schedule.SchedulePresets.AddRange(presetsSheduleList);
-            _dataContext.SubmitChanges();
+                // The old links are deleted, so the schedule is left linked to these presets alone.
+                var oldLinks = schedule.SchedulePresets.ToList();
+                schedule.SchedulePresets.Clear();
+                _dataContext.SchedulePresets.DeleteAllOnSubmit(oldLinks);
+                IEnumerable<SchedulePresets> presetsSheduleList = presets.Select(u => new SchedulePresets
+                                                                                          {
+                                                                                              PresetID =
+                                                                                                  u.ID,
+                                                                                              Schedule = schedule
+                                                                                          });
+                schedule.SchedulePresets.AddRange(presetsSheduleList);
+                _dataContext.SubmitChanges();
+            }
             return schedule;
         }
 
@@ -208,8 +226,11 @@ namespace SettingsConfiguration.ScheduleConfigure
             // The next start counts from when the actions finish, not from the old NextStart, so
             // start times shift by run time and tick lateness. If an action throws, NextStart is
             // not advanced and nothing is saved.
-            schedule.NextStart = DateTime.Now + schedule.Interval;
-            _dataContext.SubmitChanges();
+            lock (_dataContext)
+            {
+                schedule.NextStart = DateTime.Now + schedule.Interval;
+                _dataContext.SubmitChanges();
+            }
         }
 
         /// <summary>
@@ -257,8 +278,22 @@ namespace SettingsConfiguration.ScheduleConfigure
                 schedule.SchedulePresets.AddRange(presetsSheduleList);
             }
 
-            _dataContext.Schedule.InsertOnSubmit(schedule);
-            _dataContext.SubmitChanges();
+            lock (_dataContext)
+            {
+                _dataContext.Schedule.InsertOnSubmit(schedule);
+                try
+                {
+                    _dataContext.SubmitChanges();
+                }
+                catch
+                {
+                    // A failed insert is taken back with its preset links, so later saves do not
+                    // retry it.
+                    _dataContext.SchedulePresets.DeleteAllOnSubmit(schedule.SchedulePresets);
+                    _dataContext.Schedule.DeleteOnSubmit(schedule);
+                    throw;
+                }
+            }
             // The schedule is listed and given a timer only after a successful save, so a failed
             // insert leaves no timer behind.
             _schedules.Add(schedule);

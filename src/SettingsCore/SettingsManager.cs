@@ -118,8 +118,8 @@ namespace SettingsCore
             SettingsGroups group = _dataContext.SettingsGroups.FirstOrDefault(u => u.Name.ToLower() == groupName.ToLower());
             if (group == null)
             {
-                // Pending groups match by exact name, while stored groups match ignoring case.
-                Predicate<SettingsGroups> _find = g => g.Name == groupName;
+                // Pending groups match ignoring case too, as stored groups do.
+                Predicate<SettingsGroups> _find = g => g.Name.ToLower() == groupName.ToLower();
                 group = _newSettingsGroups.Find(_find);
                 if (group == null)
                 {
