@@ -20,7 +20,7 @@ namespace SettingsConfiguration.ScheduleConfigure
         #region Private Fields
         /// <summary>
         /// Each Scheduler has its own data context, created with it and disposed with it. Timer
-        /// ticks use it from pool threads, so every use holds a lock on it.
+        /// ticks use it from pool threads, so every query and save holds a lock on it.
         /// </summary>
         private readonly SettingsDB _dataContext;
         private Dictionary<Schedule, Timer> _scheduleToTimerMapping = new Dictionary<Schedule, Timer>();
