@@ -97,7 +97,7 @@ namespace SettingsConfiguration.DataModel
                                {
                                    NextNode = result, 
                                    IsRandom = wipeStep.IsRandomStep,
-                                   Pattern = wipeStep.IsRandomStep ? (Binary)null : new Binary((wipeStep as PatternWipeStep).Pattern)
+                                   Pattern = wipeStep.IsRandomStep ? null : new Binary((wipeStep as PatternWipeStep).Pattern)
                                };
                 
                 dataContext.Nodes.InsertOnSubmit(node);
@@ -131,8 +131,7 @@ namespace SettingsConfiguration.DataModel
         {
             if (node.IsRandom)
             {
-                var result = new RandomSequenceWipeStep();
-                return result;
+                return new RandomSequenceWipeStep();
             }
 
             // Assigning Pattern marks the step as changed, so the mark is cleared after it: loading

@@ -119,8 +119,7 @@ namespace SettingsCore
             if (group == null)
             {
                 // Pending groups match ignoring case too, as stored groups do.
-                Predicate<SettingsGroups> _find = g => g.Name.ToLower() == groupName.ToLower();
-                group = _newSettingsGroups.Find(_find);
+                group = _newSettingsGroups.Find(g => g.Name.ToLower() == groupName.ToLower());
                 if (group == null)
                 {
                     group = new SettingsGroups
