@@ -171,13 +171,13 @@ namespace SettingsConfiguration.MethodConfigure
             SendPropertyChanged("ToStringProperty");
         }
 
-        public void ReplaceBitAtIndex(bool p, int i)
+        public void ReplaceBitAtIndex(bool bit, int index)
         {
-            var newSmartBool = new SmartBool { Value = p };
+            var newSmartBool = new SmartBool { Value = bit };
             newSmartBool.PropertyChanged += smartBool_PropertyChanged;
             // The replace raises CollectionChanged, which regenerates the bytes. The new bit is
             // subscribed so later toggles are tracked too.
-            PatternAsCollection[i] = newSmartBool;
+            PatternAsCollection[index] = newSmartBool;
         }
     }
 }

@@ -79,16 +79,16 @@ namespace SettingsConfiguration.ScheduleConfigure
             _schedulesActions = new Dictionary<Schedule, Action<Schedule>>();
             foreach (Schedule schedule in _schedules)
             {
-                RegisteSchedule(schedule);
+                RegisterSchedule(schedule);
             }
         }
 
         private void DisposeTimers()
         {
-            foreach (var tims in _timerToScheduleMapping)
+            foreach (var timerAndSchedule in _timerToScheduleMapping)
             {
-                tims.Key.Stop();
-                tims.Key.Dispose();
+                timerAndSchedule.Key.Stop();
+                timerAndSchedule.Key.Dispose();
             }
         }
 
@@ -297,7 +297,7 @@ namespace SettingsConfiguration.ScheduleConfigure
             // The schedule is listed and given a timer only after a successful save, so a failed
             // insert leaves no timer behind.
             _schedules.Add(schedule);
-            RegisteSchedule(schedule);
+            RegisterSchedule(schedule);
             return schedule;
         }
 
@@ -353,7 +353,7 @@ namespace SettingsConfiguration.ScheduleConfigure
         #endregion
 
         #region registration of one task
-        private void RegisteSchedule(Schedule item)
+        private void RegisterSchedule(Schedule item)
         {
             var timer = new Timer();
             // Ticks every second. The one-second run window in timer_Elapsed relies on this. New
